@@ -1,0 +1,9 @@
+using System;
+
+
+[Serializable]
+public class Report
+{
+    public string requiresUpdate;
+    public Order[] orders; 
+}
