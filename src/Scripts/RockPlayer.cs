@@ -14,7 +14,7 @@ public class RockPlayer : MonoBehaviour
     int id, recurrece;
     int songCounter;
     public bool choosingAudioClip, isReady, reported;
-    public int msgIndex;
+    public int msgIndex = -1;
     public AudioSource audioSource;
     public List<string> orderList = new List<string>();
 

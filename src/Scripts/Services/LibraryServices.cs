@@ -111,6 +111,7 @@ public static class LibraryServices
                 else
                 {
                     Debug.Log("Error al descargar el archivo: " + fileURL + " : " + webRequest.error);
+                    CompletedDownloads++;
                 }
             }
         }        

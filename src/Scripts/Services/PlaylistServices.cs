@@ -9,6 +9,9 @@ public static class PlaylistServices
     private static string[] songFilesPaths;
     private static string[] adsFilesPaths;
     private static string[] messagesFilesPaths;
+    private static List<AudioClip> songClips;
+    private static List<AudioClip> adsClips;
+    private static List<AudioClip> messagesClips;
 
     public static bool isPlaylistUpdate { get; private set; }
     public static int CompletedLoads { get; private set; }
@@ -24,6 +27,13 @@ public static class PlaylistServices
         adsFilesPaths = Directory.GetFiles(PlayerSettings.adsPath);
         messagesFilesPaths = Directory.GetFiles(PlayerSettings.messagesPath);
         PendingLoads = songFilesPaths.Length + adsFilesPaths.Length + messagesFilesPaths.Length;
+
+        songClips = new List<AudioClip>();
+        adsClips = new List<AudioClip>();
+        messagesClips = new List<AudioClip>();
+        yield return LoadClips(songClips, songFilesPaths);
+        yield return LoadClips(adsClips, adsFilesPaths);
+        yield return LoadClips(messagesClips, messagesFilesPaths);
 
         while (CompletedLoads < PendingLoads)
         {
@@ -56,6 +66,7 @@ public static class PlaylistServices
             else
             {
                 Debug.Log("Error loading Clip file: " + www.error);
+                CompletedLoads++;
             }
         }
     }
