@@ -136,7 +136,7 @@ public class RockolaScene
     /// <summary> What the screen shows. </summary>
     public string Screen()
     {
-        Transform tallest = bars.transform.Cast<Transform>().OrderByDescending(b => b.localScale.y).FirstOrDefault();
+        Transform tallest = bars.transform.Cast<Transform>().MaxBy(b => b.localScale.y);
         return string.Join("\n",
             $"[{(startPanel.gameObject.activeSelf ? "link panel shown" : "link panel hidden")}] [{(loadingPanel.gameObject.activeSelf ? "loading panel shown" : "loading panel hidden")}]",
             $"{version.text} | {playerName.text} | {clock.text} | volume {volume.value}",
