@@ -78,6 +78,8 @@ public class RockPlayer : MonoBehaviour
         if (PlayerPrefs.HasKey("Id") && LibraryServices.IsUpdated && !isReady)
         {
             loadingPanel.gameObject.SetActive(false);
+            playerName.text = PlayerPrefs.GetString("Name");
+            recurrece = PlayerPrefs.GetInt("Recurrence");
             StartCoroutine(RockolaServices.ReportPlayed());
             isReady = true;
         }
@@ -259,7 +261,7 @@ public class RockPlayer : MonoBehaviour
         string filePath = orderList[0];
         string fileName = Path.GetFileName(filePath);
 
-        SetSongName(fileName);
+        SetSongName(Path.GetFileNameWithoutExtension(filePath));
         StartCoroutine(RockolaServices.LoadAudio(filePath));
         StartCoroutine(RockolaServices.ReportPlayed(fileName));
         reported = false;

@@ -35,6 +35,10 @@ public class JobTests
         Assert.Equal(2, PlayerPrefs.GetInt("Recurrence"));
         Assert.Equal(3, Files(PlayerSettings.songsPath));
         Assert.False(venue.scene.startPanel.gameObject.activeSelf);
+        Assert.Equal("Bar La Rockola", venue.scene.playerName.text);
+
+        venue.scene.Command("play");
+        Assert.Equal("Anuncio.mp3", Played(venue, 3)[2]);
     }
 
     [Fact]
@@ -64,6 +68,12 @@ public class JobTests
         Assert.False(venue.scene.startPanel.gameObject.activeSelf);
         Assert.Equal(3, Files(PlayerSettings.songsPath));
         Assert.True(venue.Until(() => venue.server.Received.Contains("/public/api/report/1/0/0")));
+
+        // With the server out of reach, the next start plays the library it keeps.
+        Environment.SetEnvironmentVariable("WEB_REQUEST_HOST", "http://127.0.0.1:1");
+        venue.StartReady();
+        venue.scene.Command("play");
+        Assert.True(venue.Until(() => venue.Audio.isPlaying));
     }
 
     // 3
@@ -92,7 +102,7 @@ public class JobTests
     {
         using var venue = new Venue();
         venue.StartReady();
-        venue.EditPlayers(json => json.Replace("\"Rock - Los Tonos.mp3\"", "\"../Fuera.mp3\", \"Falta.mp3\", \"Rock - Los Tonos.mp3\""));
+        venue.EditPlayers(json => json.Replace("\"Rock - Los Tonos.mp3\"", "\"../Fuera.mp3\", \"Falta.mp3\", \"\", null, \"Rock - Los Tonos.mp3\""));
 
         venue.scene.Command("update");
 
@@ -156,6 +166,7 @@ public class JobTests
         venue.scene.Command("play");
 
         Assert.True(venue.Until(() => venue.server.Received.Contains("/public/api/report/1/3/1") && venue.Audio.clip.name == "Cumbia - El Grupo.mp3", 10));
+        Assert.Equal("El Grupo", venue.scene.artist.text);
     }
 
     // 6

@@ -71,6 +71,7 @@ public static class LibraryServices
         }
         else
         {
+            ReloadFilePaths();
             IsUpdated = true;
             Debug.LogError("Error en request 'UpdateLibraries': " + webRequest.error);
         }
@@ -113,6 +114,10 @@ public static class LibraryServices
                     Debug.Log("Error al descargar el archivo: " + fileURL + " : " + webRequest.error);
                     CompletedDownloads++;
                 }
+            }
+            else
+            {
+                CompletedDownloads++;
             }
         }        
     }
