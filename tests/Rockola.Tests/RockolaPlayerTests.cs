@@ -1,7 +1,7 @@
 using UnityEngine;
 
-/// <summary> One test a job of DESIGN.md, with the error paths that the job rests on beside it. </summary>
-public class JobTests
+/// <summary> The player as a user runs it, with the error paths that it rests on. </summary>
+public class RockolaPlayerTests
 {
     static int Files(string folder) => Directory.GetFiles(folder).Length;
 
@@ -18,7 +18,6 @@ public class JobTests
         return played;
     }
 
-    // 1
     [Fact]
     public void FirstStartLinksByCodeAndSyncsThatPlayer()
     {
@@ -55,7 +54,6 @@ public class JobTests
         Assert.False(PlayerPrefs.HasKey("Name"));
     }
 
-    // 2
     [Fact]
     public void LaterStartRestoresNameSyncsHidesLoadingAndReports()
     {
@@ -76,7 +74,6 @@ public class JobTests
         Assert.True(venue.Until(() => venue.Audio.isPlaying));
     }
 
-    // 3
     [Fact]
     public void SyncDownloadsMissingKeepsPresentAndDeletesUnlisted()
     {
@@ -129,7 +126,6 @@ public class JobTests
         Assert.True(File.Exists(Path.Combine(PlayerSettings.songsPath, "Nueva - Otra.mp3")));
     }
 
-    // 4
     [Fact]
     public void PlayShowsSongArtistAndTimerAndPauseThenPlayResumes()
     {
@@ -154,7 +150,6 @@ public class JobTests
         Assert.True(venue.Audio.time >= pausedAt);
     }
 
-    // 5
     [Fact]
     public async Task OrderedSongPlaysNextAndIsReportedWithItsIds()
     {
@@ -169,7 +164,6 @@ public class JobTests
         Assert.Equal("El Grupo", venue.scene.artist.text);
     }
 
-    // 6
     [Fact]
     public void AnAdPlaysAfterEveryRecurrenceSongs()
     {
@@ -183,7 +177,6 @@ public class JobTests
         Assert.Equal(new[] { false, false, true, false }, played.Select(clip => clip == "Anuncio.mp3"));
     }
 
-    // 7
     [Theory]
     [InlineData(0, true)]
     [InlineData(-7, false)]
@@ -202,7 +195,6 @@ public class JobTests
         Assert.NotEqual(message, played[1]);
     }
 
-    // 8
     [Fact]
     public void VolumeIsKeptAndRestoredAtTheNextStart()
     {
@@ -216,7 +208,6 @@ public class JobTests
         Assert.Equal(0.25f, venue.scene.volume.value);
     }
 
-    // 9
     [Fact]
     public void HelpOpensTheHelpLink()
     {
@@ -236,7 +227,6 @@ public class JobTests
         Assert.Contains("OpenURL: https://wa.me/15550100000", console.ToString());
     }
 
-    // 10
     [Fact]
     public void ResetMakesTheNextStartAskForACode()
     {
@@ -250,7 +240,6 @@ public class JobTests
         Assert.False(venue.scene.loadingPanel.gameObject.activeSelf);
     }
 
-    // 11
     [Fact]
     public void ClockLogAndLoadingProgressShow()
     {
@@ -263,7 +252,6 @@ public class JobTests
         Assert.Equal("... Loading (4/4)...\n", venue.scene.loading.text);
     }
 
-    // 12
     [Fact]
     public void VisualizerFollowsThePlayingTone()
     {
@@ -285,7 +273,6 @@ public class JobTests
         Assert.InRange(Array.IndexOf(own, own.Max()), 27, 29);
     }
 
-    // 13
     [Fact]
     public void UpdatePlaylistLoadsEveryLocalClipCountingOneThatFails()
     {
