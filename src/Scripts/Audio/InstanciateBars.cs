@@ -10,9 +10,9 @@ public class InstanciateBars : MonoBehaviour
     void Start()
     {
         //// Instantiates _soundBarPrefab for each _sample
-        for (int _bar = 0; _bar < 512; _bar++)
+        for (int _bar = 0; _bar < _sampleBar.Length; _bar++)
         {
-            GameObject _instanceSampleBar = (GameObject)Instantiate(_soundBarPrefab);
+            GameObject _instanceSampleBar = Instantiate(_soundBarPrefab);
             _instanceSampleBar.name = "SampleBar" + _bar;
             _instanceSampleBar.transform.parent = transform;
             _instanceSampleBar.transform.position = new Vector3(_bar, 0, 0);
@@ -24,7 +24,7 @@ public class InstanciateBars : MonoBehaviour
     void Update()
     {
         //Scale Bars by the _samples of the VisualizerManager.
-        for (int _bar = 0; _bar < 512; _bar++)
+        for (int _bar = 0; _bar < _sampleBar.Length; _bar++)
         {
             if (_sampleBar != null)
             {
